@@ -21,7 +21,7 @@ namespace TelleNix
 
         public SpeechToText()
         {
-            StreamReader StrRead = new StreamReader(Directory.GetCurrentDirectory() + "\\KeySpeech.txt");
+            StreamReader StrRead = new StreamReader(Path.Combine(Directory.GetCurrentDirectory(), "KeySpeech.txt"));
             Key = StrRead.ReadLine();
             StrRead.Close();
 
