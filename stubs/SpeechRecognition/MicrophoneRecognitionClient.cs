@@ -44,20 +44,19 @@ namespace Microsoft.ProjectOxford.SpeechRecognition
         }
 
         /// Hears one line of standard input: a partial result for each growing run of its words, then the response.
-        /// An empty line or the end of input is silence; an empty key is refused as the service would.
+        /// An empty line or the end of input is silence. An empty key is refused as the service would: the
+        /// conversation error ends the recognition, and no response follows it.
         public void StartMicAndRecognition()
         {
             if (string.IsNullOrEmpty(Key))
             {
                 OnConversationError?.Invoke(this, new SpeechErrorEventArgs { SpeechErrorText = "Subscription key refused: the key is empty.", SpeechErrorCode = 401 });
+                return;
             }
-            else
+            string[] words = (Console.ReadLine() ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 1; i <= words.Length; i++)
             {
-                string[] words = (Console.ReadLine() ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 1; i <= words.Length; i++)
-                {
-                    OnPartialResponseReceived?.Invoke(this, new PartialSpeechResponseEventArgs { PartialResult = string.Join(" ", words, 0, i) });
-                }
+                OnPartialResponseReceived?.Invoke(this, new PartialSpeechResponseEventArgs { PartialResult = string.Join(" ", words, 0, i) });
             }
             OnResponseReceived?.Invoke(this, new SpeechResponseEventArgs());
         }

@@ -59,10 +59,10 @@ namespace TelleNix.Tests
         }
 
         /// Starts the recognizer as a user does, asks it to listen once while `said` is typed, then to stop.
-        private (string[] Result, string[] Command, string Printed, int ExitCode) ListenOnce(string said)
+        private (string[] Result, string[] Command, string Printed, int ExitCode) ListenOnce(string said, string key = "KEY")
         {
             string Folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(Folder, "KeySpeech.txt"), "KEY\n");
+            File.WriteAllText(Path.Combine(Folder, "KeySpeech.txt"), key + "\n");
             File.WriteAllText(Path.Combine(Folder, "UrlLuis.txt"), Luis.Url + "\n");
             string CommandFile = Path.Combine(Folder, "CommandsRecognizer.txt");
             File.WriteAllText(CommandFile, "0\n1\n");
@@ -93,6 +93,15 @@ namespace TelleNix.Tests
             Assert.Equal(new[] { "@", "" }, Run.Result);
             Assert.Equal(new[] { "0", "0" }, Run.Command);
             Assert.Equal(0, Run.ExitCode);
+        }
+
+        [Fact]
+        public void Refused_key_answers_at_sign_instead_of_hanging()
+        {
+            var Run = ListenOnce("allume la lumière du salon", "");
+            Assert.Equal(new[] { "@", "" }, Run.Result);
+            Assert.Equal(new[] { "0", "0" }, Run.Command);
+            Assert.Contains("Subscription key refused", Run.Printed);
         }
 
         [Fact]

@@ -37,6 +37,7 @@ namespace TelleNix
 
             Console.WriteLine(e.SpeechErrorText, e.SpeechErrorCode);
             Console.WriteLine("there0");
+            SpeechToTextDone = true;
         }
         void PartialRecognitionAction(object sender, PartialSpeechResponseEventArgs e)
         {
