@@ -118,9 +118,8 @@ namespace TelleNix
 
         static void Main(string[] args)
         {
-            SpeechToText cool = new SpeechToText();
-            string s = null;
-            IA nouveau = new IA(s);
+            SpeechToText recognizer = new SpeechToText();
+            IA ia = new IA(null);
             if (args.Length < 2)
             {
                 args = new string[2];
@@ -156,7 +155,7 @@ namespace TelleNix
                             {
 
                                 string command = null; bool boucle = false;
-                                string sentence = cool.DoTheSpeechToText();
+                                string sentence = recognizer.DoTheSpeechToText();
                                 if (sentence != null) boucle = true;
                                 if (boucle != true)
                                 {
@@ -166,8 +165,8 @@ namespace TelleNix
                                 }
                                 else if (boucle == true)
                                 {
-                                    nouveau.DetermineIaResponse(sentence);
-                                    command = nouveau.LastIaResult.intents[0].intent;
+                                    ia.DetermineIaResponse(sentence);
+                                    command = ia.LastIaResult.intents[0].intent;
 
                                 }
 
@@ -208,7 +207,7 @@ namespace TelleNix
                 }
 
             }
-            cool.MicroReco.Dispose();
+            recognizer.MicroReco.Dispose();
             Environment.Exit(0);
         }
     }
