@@ -154,16 +154,15 @@ namespace TelleNix
                             if (val[1] == "1")
                             {
 
-                                string command = null; bool boucle = false;
+                                string command = null;
                                 string sentence = recognizer.DoTheSpeechToText();
-                                if (sentence != null) boucle = true;
-                                if (boucle != true)
+                                if (sentence == null)
                                 {
 
                                     command = "@"; sentence = "";
 
                                 }
-                                else if (boucle == true)
+                                else
                                 {
                                     ia.DetermineIaResponse(sentence);
                                     command = ia.LastIaResult.intents[0].intent;
