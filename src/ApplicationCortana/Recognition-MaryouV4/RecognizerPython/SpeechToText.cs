@@ -96,10 +96,10 @@ namespace TelleNix
             {
                 Thread.Sleep(30000);
 
-                MicrophoneRecognitionClient temporary = SpeechRecognitionServiceFactory.CreateMicrophoneClient(SpeechRecognitionMode.ShortPhrase, "fr-FR", Key);
-                temporary.OnPartialResponseReceived += PartialRecognitionAction;
-                temporary.OnResponseReceived += FinalRecognitionAction;
-                temporary.OnConversationError += ErrorAction;
+                MicrophoneRecognitionClient newMicroReco = SpeechRecognitionServiceFactory.CreateMicrophoneClient(SpeechRecognitionMode.ShortPhrase, "fr-FR", Key);
+                newMicroReco.OnPartialResponseReceived += PartialRecognitionAction;
+                newMicroReco.OnResponseReceived += FinalRecognitionAction;
+                newMicroReco.OnConversationError += ErrorAction;
                 
                 while (MicroRecoInUse)
                 {
@@ -107,7 +107,7 @@ namespace TelleNix
                 }
                 MicroRecoInCreation = true;
                 MicroReco.Dispose();
-                MicroReco = temporary;
+                MicroReco = newMicroReco;
                 Console.WriteLine("MicroReco Updated.");
                 MicroRecoInCreation = false;
             }
