@@ -43,8 +43,8 @@ namespace TelleNix
         {
 
             SpeechToTextDone = false;
-            Console.WriteLine(e.PartialResult.ToString());
-            PartialResult = e.PartialResult.ToString();
+            Console.WriteLine(e.PartialResult);
+            PartialResult = e.PartialResult;
 
         }
 
